@@ -181,7 +181,7 @@ namespace Uploader
                 var ffmpegProcessInfo = new ProcessStartInfo
                 {
                     FileName = ffmpegExePath,
-                    ArgumentList = { "-i", inputFilePath, "-c:v", "libx264", "-threads", "16", "-c:a", "aac", "-strict", "-2", "-f", "hls", "-hls_list_size", "0", hlsOutputPath },
+                    Arguments = $"-i \"{inputFilePath}\" -c:v libx264 -threads 16 -c:a aac -strict -2 -f hls -hls_list_size 0 \"{hlsOutputPath}\"",
                     RedirectStandardOutput = true,
                     RedirectStandardError = true,
                     UseShellExecute = false,

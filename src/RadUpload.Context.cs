@@ -161,4 +161,57 @@ namespace Uploader
         {
         }
     }
+
+    /// <summary>
+    /// File selected for upload
+    /// </summary>
+    [ScriptableType]
+    public class RadUploadSelectedFile
+    {
+        #region Ctor
+        public RadUploadSelectedFile(FileInfo file)
+        {
+            this.file = file;
+        }
+        #endregion
+
+        #region File
+        FileInfo file;
+        /// <summary>
+        /// File info
+        /// </summary>
+        [ScriptableMember]
+        public FileInfo File
+        {
+            get { return file; }
+        }
+        #endregion
+    }
+
+    /// <summary>
+    /// Arguments for UploadCompleted event
+    /// </summary>
+    [ScriptableType]
+    public class UploadCompletedEventArgs : UploadStartedEventArgs
+    {
+        #region Ctor
+        public UploadCompletedEventArgs(IList<RadUploadSelectedFile> selectedFiles, string response, Stream streamOut)
+            : base(selectedFiles, streamOut)
+        {
+            this.response = response;
+        }
+        #endregion
+
+        #region Response
+        string response;
+        /// <summary>
+        /// Reply of the upload destination
+        /// </summary>
+        [ScriptableMember]
+        public string Response
+        {
+            get { return response; }
+        }
+        #endregion
+    }
 }

@@ -28,7 +28,7 @@ namespace Uploader
         /// </summary>
         public string POSTSegment(string url, NameValueCollection data, byte[] segmentData)
         {
-            byte[] responseBytes = UploadFile.UploadFiles(FB.UploadSegmentsURL, segmentData, data);
+            byte[] responseBytes = UploadFile.UploadFiles(url, segmentData, data);
 
             string responsefromServer = Encoding.UTF8.GetString(responseBytes);
 
