@@ -46,7 +46,7 @@ namespace Uploader
         }
         private void LoadFtpData()
         {
-            string connectionString = "Server=203.0.113.10,60542;Database=MediaDb;User Id=<db_user>;Password=<db_password>;MultipleActiveResultSets=True;;Encrypt=True;TrustServerCertificate=False;";
+            string connectionString = System.Configuration.ConfigurationManager.ConnectionStrings["MediaDb"].ConnectionString;
             string query = "SELECT NameOfFtp, server, username, password, Baseurl FROM ftp";
 
             try
