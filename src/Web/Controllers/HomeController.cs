@@ -9,21 +9,18 @@ namespace Uploader.Controllers
     {
         public ActionResult Index()
         {
-            // The anonymous object crosses into the view through the dynamic ViewBag, and its
-            // members are internal, so the view reading them from another assembly fails at
-            // runtime. Each item holds a display label and a tag name; the values are the tags,
-            // not the labels.
-            var types = new
-            {
-                width = "40px",
-                items = new object[]
+            // The view reads these through the dynamic ViewBag from another assembly, so they are
+            // an ExpandoObject and public types rather than anonymous ones. Each item holds a
+            // display label and a tag name; the values are the tags, not the labels.
+            dynamic types = new System.Dynamic.ExpandoObject();
+            types.width = "40px";
+            types.items = new types[]
                 {
-                    new {text="Paragraph",value="P"},
-                    new {text="My Paragraph", value="BlockQuote"},
-                    new {text="Heading 1",value="H1"},
-                    new {text="Heading 2",value="H2"}
-                }
-            };
+                    new types {text="Paragraph",value="P"},
+                    new types {text="My Paragraph", value="BlockQuote"},
+                    new types {text="Heading 1",value="H1"},
+                    new types {text="Heading 2",value="H2"}
+                };
 
             ViewBag.types = types;
             return View();
@@ -44,7 +41,7 @@ namespace Uploader.Controllers
         }
 
         /// <summary>
-        /// This nested class is separate from the local types variable, which stays anonymous.
+        /// One item of the Index dropdown.
         /// </summary>
         public class types
         {

@@ -1,0 +1,1 @@
+<%@ Application Inherits="Uploader.MvcApplication" Language="C#" %>
