@@ -133,7 +133,7 @@ namespace postTest
 
         public bool setKeys(string name, string pass)
         {
-            string response = getKeys("https://keys.example/getKeys/" + name + "/" + pass, Encoding.UTF8.GetBytes(""), "application/x-www-form-urlencoded");
+            string response = getKeys(System.Configuration.ConfigurationManager.AppSettings["KeysUrl"] + name + "/" + pass, Encoding.UTF8.GetBytes(""), "application/x-www-form-urlencoded");
 
             string[] split = response.Split(new string[] { "," }, StringSplitOptions.None);
 
@@ -319,9 +319,11 @@ namespace postTest
                 }
 
                 //creating our response and reading from it
-                var response = (HttpWebResponse)webRequest.GetResponse();
-                var result = new StreamReader(response.GetResponseStream()).ReadToEnd();
-                return result;
+                using (var response = (HttpWebResponse)webRequest.GetResponse())
+                {
+                    var result = new StreamReader(response.GetResponseStream()).ReadToEnd();
+                    return result;
+                }
             }
             catch
             {
