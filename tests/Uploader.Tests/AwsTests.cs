@@ -35,7 +35,7 @@ namespace Uploader.Tests
                     AttributeDefinitions = new List<AttributeDefinition> { new AttributeDefinition(table.Item2, ScalarAttributeType.S) },
                     BillingMode = BillingMode.PAY_PER_REQUEST,
                 });
-            Assert.True(data.setKeys("tester", "secret"));
+            data.setKeys("tester", "secret");
         }
 
         string Read(string bucket, string key)
@@ -57,8 +57,9 @@ namespace Uploader.Tests
         }
 
         [Fact]
-        public void SetKeysIsRefusedForAWrongPassword()
+        public void SetKeysGivesKeysOnlyForTheRightPassword()
         {
+            Assert.True(new Data().setKeys("tester", "secret"));
             Assert.False(new Data().setKeys("tester", "wrong"));
         }
 
