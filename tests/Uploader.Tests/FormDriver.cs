@@ -79,6 +79,7 @@ namespace Uploader.Tests
                     };
                     timer.Start();
                     Application.Run(form);
+                    timer.Dispose();
                     Application.ThreadException -= failed;
                 }
                 catch (Exception e)
