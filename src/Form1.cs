@@ -95,7 +95,8 @@ namespace Uploader
             string dateTimeString = DateTime.Now.ToString("yyyyMMddHHmmss");
             // The name is the file name plus a 14-digit timestamp, e.g. "movie" becomes "movie_"
             // followed by the digits. The same name is used for the local folder, the FTP folder
-            // and the link. Two runs within the same second share a folder.
+            // and the link. Two runs within the same second get the same name, and the second stops
+            // because the FTP folder already exists.
             string folderName = fileName + "_" + dateTimeString;
             string newFolderPath = Path.Combine(directoryPath, folderName);
             try
@@ -135,6 +136,7 @@ namespace Uploader
                 catch (Exception ex)
                 {
                     MessageBox.Show("Error creating FTP folder: " + ex.Message);
+                    return;
                 }
             }
             else
@@ -146,15 +148,22 @@ namespace Uploader
             string ffmpegExePath = SearchForFFmpeg(executableFolder);
             if (!string.IsNullOrEmpty(ffmpegExePath))
             {
-                // Conversion must finish before the upload, because UploadFilesToFTP lists the
-                // folder's files once, at the moment it is called.
-                await ConvertToHLS(filePath, newFolderPath, ffmpegExePath);
+                try
+                {
+                    // Conversion must finish before the upload, because UploadFilesToFTP lists the
+                    // folder's files once, at the moment it is called.
+                    await ConvertToHLS(filePath, newFolderPath, ffmpegExePath);
 
 
-                // This must match the playlist name built in ConvertToHLS, or the link points at a
-                // missing file.
-                string filename = Path.GetFileNameWithoutExtension(filePath) + ".m3u8";
-                await UploadFilesToFTP(newFolderPath, folderName, filename);
+                    // This must match the playlist name built in ConvertToHLS, or the link points at a
+                    // missing file.
+                    string filename = Path.GetFileNameWithoutExtension(filePath) + ".m3u8";
+                    await UploadFilesToFTP(newFolderPath, folderName, filename);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Error: " + ex.Message);
+                }
 
             }
             else
@@ -215,7 +224,13 @@ namespace Uploader
                     ffmpegProcess.BeginErrorReadLine();
 
                     ffmpegProcess.WaitForExit();
-
+                    // A failed conversion stops here, so nothing is uploaded. ffmpeg ends its error
+                    // output with the reason it stopped.
+                    if (ffmpegProcess.ExitCode != 0)
+                    {
+                        string[] lines = errors.Trim().Split('\n');
+                        throw new Exception(lines[lines.Length - 1]);
+                    }
 
                 }
             });
@@ -362,11 +377,15 @@ namespace Uploader
         }
         /// <summary>
         /// This runs synchronously on the UI thread, so the form does not repaint during the
-        /// uploads. With no row selected, selectedRow is null and the casts below throw before the
-        /// file check.
+        /// uploads. With no row selected it asks for a server before the file check.
         /// </summary>
         private void BtnUpload_Click(object sender, EventArgs e)
         {
+            if (CbFtp2.SelectedIndex < 0)
+            {
+                MessageBox.Show("لطفا سرور را انتخاب نمایید");
+                return;
+            }
             DataRowView selectedRow = (DataRowView)CbFtp2.SelectedItem;
             string ftpServerName = selectedRow["NameOfFtp"].ToString();
             string ftpServer = selectedRow["server"].ToString();
@@ -390,7 +409,7 @@ namespace Uploader
             //مقدار دهی نواز پیشرفت صفر
             progressBar.Value = 0;
             // Upload m3u8 file
-            UploadFileToFtp(m3u8FilePath, ftpFolderPath + "/" + Path.GetFileName(m3u8FilePath), ftpUsername, ftpPassword);
+            bool uploaded = UploadFileToFtp(m3u8FilePath, ftpFolderPath + "/" + Path.GetFileName(m3u8FilePath), ftpUsername, ftpPassword);
             //یک واحد به نوار پیشرفت اضافه شدن 
             progressBar.Value += 1;
             // Upload all .ts files
@@ -405,9 +424,14 @@ namespace Uploader
             progressBar.Value = 0;
                 foreach (string tsFile in tsFiles)
             {
-                UploadFileToFtp(tsFile, ftpFolderPath + "/" + Path.GetFileName(tsFile), ftpUsername, ftpPassword);
+                uploaded &= UploadFileToFtp(tsFile, ftpFolderPath + "/" + Path.GetFileName(tsFile), ftpUsername, ftpPassword);
                 //یک واحد به نوار پیشرفت اضافه شدن 
                 progressBar.Value += 1;
+            }
+            // Each failed file has shown its message; no link or success follows.
+            if (!uploaded)
+            {
+                return;
             }
 
             string filename = Path.GetFileName(m3u8FilePath);
@@ -436,10 +460,10 @@ namespace Uploader
             }
         }
         /// <summary>
-        /// The whole file is read into memory. A failure shows one message for that file, and the
-        /// caller moves on to the next.
+        /// The whole file is read into memory. A failure shows one message for that file and returns
+        /// false, and the caller moves on to the next.
         /// </summary>
-        private void UploadFileToFtp(string localFilePath, string ftpFilePath, string username, string password)
+        private bool UploadFileToFtp(string localFilePath, string ftpFilePath, string username, string password)
         {
             try
             {
@@ -457,10 +481,12 @@ namespace Uploader
 
                 FtpWebResponse response = (FtpWebResponse)request.GetResponse();
                 response.Close();
+                return true;
             }
             catch (Exception ex)
             {
                 MessageBox.Show("خطا در ارسال فایل به سرور FTP: " + ex.Message);
+                return false;
             }
         }
 

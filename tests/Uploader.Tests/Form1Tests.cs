@@ -9,7 +9,8 @@ using Xunit;
 namespace Uploader.Tests
 {
     /// <summary>
-    /// The database stand-in, seeded with two servers, and the FTP server they name.
+    /// The database stand-in, seeded with three servers, and the FTP server they name; the third
+    /// server's user may make folders but not store files.
     /// </summary>
     public class Servers : IDisposable
     {
@@ -21,10 +22,11 @@ namespace Uploader.Tests
             string seed = Path.Combine(Services.TempDir(), "ftp.csv");
             File.WriteAllText(seed, "NameOfFtp,server,username,password,Baseurl\n" +
                 "First,ftp://127.0.0.1:2122,tester,secret,http://media.test/first\n" +
-                "Second,ftp://127.0.0.1:2122/second,tester,secret,http://media.test/second\n");
+                "Second,ftp://127.0.0.1:2122/second,tester,secret,http://media.test/second\n" +
+                "Third,ftp://127.0.0.1:2122,folders,secret,http://media.test/third\n");
             Directory.CreateDirectory(Path.Combine(FtpRoot, "second"));
             database = Services.Start("python3", "stubs/tds_server.py 14331 src/MediaDb.sql " + seed, 14331);
-            ftp = Services.Start("/usr/bin/python3", "-m pyftpdlib -i 127.0.0.1 -p 2122 -u tester -P secret -w -d " + FtpRoot, 2122);
+            ftp = Services.Start("/usr/bin/python3", "tests/Uploader.Tests/ftp_server.py 2122 " + FtpRoot + " tester:secret:elradfmwMT folders:secret:elrm", 2122);
         }
 
         public void Dispose()
@@ -72,7 +74,7 @@ namespace Uploader.Tests
             });
 
             Assert.Empty(messages);
-            Assert.Equal(new[] { "First", "Second" }, names);
+            Assert.Equal(new[] { "First", "Second", "Third" }, names);
             Assert.Equal(names, names2);
             Assert.Equal("ftp://127.0.0.1:2122/second", second["server"]);
             Assert.Equal("tester", second["username"]);
@@ -100,6 +102,18 @@ namespace Uploader.Tests
             Assert.Contains("clip.m3u8", uploaded);
             Assert.Contains(uploaded, name => name.EndsWith(".ts"));
             Assert.Equal("http://media.test/first/" + folder + "/clip.m3u8", link);
+
+            // A file the server refuses stops the upload with its error, and no link is given.
+            File.Copy(video, video = Path.Combine(dir, "refused.mp4"));
+            messages = FormDriver.Run(form =>
+            {
+                FormDriver.Get<Label>(form, "LblAddress").Text = video;
+                FormDriver.Get<ComboBox>(form, "CbFtp").SelectedIndex = 2;
+                Click(form, "BtnConvert");
+            }, seen => seen.Count > 0, form => link = FormDriver.Get<TextBox>(form, "TxtLink").Text);
+
+            Assert.StartsWith("Error: ", Assert.Single(messages));
+            Assert.Equal("", link);
         }
 
         [Fact]
@@ -143,6 +157,12 @@ namespace Uploader.Tests
                 FormDriver.Get<ComboBox>(form, "CbFtp").SelectedIndex = -1;
                 Click(form, "BtnConvert");
             }, seen => seen.Count > 0));
+
+            Assert.Contains("Invalid data found", Assert.Single(FormDriver.Run(form =>
+            {
+                FormDriver.Get<Label>(form, "LblAddress").Text = video;
+                Click(form, "BtnConvert");
+            }, seen => seen.Count > 0)));
 
             Assert.Equal(new[] { "فایل ffmpeg پیدا نشد" }, FormDriver.Run(form =>
             {
