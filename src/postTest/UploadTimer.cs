@@ -110,9 +110,11 @@ namespace postTest
                     string filePath = file;
                     
                     string[] data = { albumID, userID, userID + "/" + albumID + "/" + file, file };
-                    awsSender.SendAWS(upFile, file, userID, albumID);
-                    awsSender.SendTableData("CSV", data);
-                    File.AppendAllText("LastUploaded.txt", "Uploaded file" + upFile);
+                    string error = awsSender.SendAWS(upFile, file, userID, albumID);
+                    if (error == "") error = awsSender.SendTableData("CSV", data);
+                    //Only a whole upload is recorded; after a failure the next tick tries again
+                    if (error == "") File.AppendAllText("LastUploaded.txt", "Uploaded file" + upFile);
+                    else firstUp = true;
                 }
             }
         }

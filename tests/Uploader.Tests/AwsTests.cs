@@ -24,6 +24,12 @@ namespace Uploader.Tests
 
         public AwsTests()
         {
+            MakeServiceState();
+            data.setKeys("tester", "secret");
+        }
+
+        void MakeServiceState()
+        {
             foreach (string bucket in new[] { "brivavex", "other" }.Except((s3.ListBuckets().Buckets ?? new List<S3Bucket>()).Select(b => b.BucketName)))
                 s3.PutBucket(new PutBucketRequest { BucketName = bucket, BucketRegion = S3Region.USWest2 });
             var tables = db.ListTables(new ListTablesRequest()).TableNames ?? new List<string>();
@@ -35,7 +41,6 @@ namespace Uploader.Tests
                     AttributeDefinitions = new List<AttributeDefinition> { new AttributeDefinition(table.Item2, ScalarAttributeType.S) },
                     BillingMode = BillingMode.PAY_PER_REQUEST,
                 });
-            data.setKeys("tester", "secret");
         }
 
         string Read(string bucket, string key)
@@ -114,6 +119,33 @@ namespace Uploader.Tests
                 Environment.CurrentDirectory = before;
             }
             Assert.Equal("daily", Read("brivavex", "GalleryData/" + user + "/album/daily.txt"));
+            Assert.Equal(user + "/album/daily.txt", Assert.Single(Items("CSV", "userID", user))["imageLocation"].S);
+        }
+
+        [Fact]
+        public void TimerTriesAFailedUploadAgainOnTheNextTick()
+        {
+            string user = Guid.NewGuid().ToString("N"), dir = Services.TempDir(), before = Environment.CurrentDirectory;
+            File.WriteAllText(Path.Combine(dir, "daily.txt"), "daily");
+            var timer = new UploadTimer();
+            timer.setTimer(user, "album", "daily.txt", DateTime.Today, data);
+            var tick = typeof(UploadTimer).GetMethod("uTickElapse", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            Environment.CurrentDirectory = dir;
+            try
+            {
+                db.DeleteTable("CSV");
+                tick.Invoke(timer, new object[] { null, null });
+                Assert.Equal("", File.ReadAllText("LastUploaded.txt"));
+
+                MakeServiceState();
+                tick.Invoke(timer, new object[] { null, null });
+                Assert.Equal("Uploaded filedaily.txt", File.ReadAllText("LastUploaded.txt"));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = before;
+                MakeServiceState();
+            }
             Assert.Equal(user + "/album/daily.txt", Assert.Single(Items("CSV", "userID", user))["imageLocation"].S);
         }
     }
