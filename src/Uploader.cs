@@ -227,7 +227,16 @@ namespace Uploader
         #region On Responce
         void OnResponce(IAsyncResult asyncResult)
         {
-            HttpWebResponse webResponse = webrequest.EndGetResponse(asyncResult) as HttpWebResponse;
+            HttpWebResponse webResponse;
+            try
+            {
+                webResponse = webrequest.EndGetResponse(asyncResult) as HttpWebResponse;
+            }
+            catch (WebException ex) when (ex.Response != null)
+            {
+                // An error status arrives as an exception that still holds the reply.
+                webResponse = ex.Response as HttpWebResponse;
+            }
             // Any status other than 200 replaces the reply body with the status description plus a
             // hint.
             if (200 != (int)webResponse.StatusCode)
@@ -310,11 +319,11 @@ namespace Uploader
                 string file_name_ext = Path.GetExtension(file.Name);
                 switch (file_name_ext)
                 {
-                    case "gif":
+                    case ".gif":
                         if (IsContentImageGif(file))
                             content = "image/gif";
                         break;
-                    case "jpg":
+                    case ".jpg":
                         if (IsContentImageJpg(file))
                             content = "image/jpeg";
                         break;

@@ -42,7 +42,7 @@ namespace Uploader.Tests
             return uploader;
         }
 
-        static string Send(Uploader uploader)
+        static string Send(Uploader uploader, string url = Receiver.Url)
         {
             string reply = null;
             var completed = new ManualResetEventSlim();
@@ -51,7 +51,7 @@ namespace Uploader.Tests
                 reply = ((UploadCompletedEventArgs)e).Response;
                 completed.Set();
             };
-            uploader.SendRequest(Receiver.Url);
+            uploader.SendRequest(url);
             Assert.True(completed.Wait(TimeSpan.FromSeconds(30)));
             return reply;
         }
@@ -77,6 +77,10 @@ namespace Uploader.Tests
             expected.AddRange(perFile);
             expected.AddRange(perFile);
             Assert.Equal(expected, events);
+
+            // An error status still completes the upload, with the status and a hint as the reply.
+            using (new LocalHttp(path => (413, "")))
+                Assert.StartsWith("Request Entity Too Large\r\nProbably the length", Send(Create(6), LocalHttp.Url));
         }
 
         [Fact]
