@@ -62,7 +62,7 @@ namespace PhotoLib {
                 };
                 var wm = new BitmapImage();
                 wm.BeginInit();
-                wm.UriSource = new Uri(watermarkPath);
+                wm.UriSource = new Uri(Path.GetFullPath(watermarkPath));
                 wm.DecodePixelWidth = w;
                 wm.EndInit();
                 image.Source = wm;
@@ -114,7 +114,7 @@ namespace PhotoLib {
                 };
                 var wm = new BitmapImage();
                 wm.BeginInit();
-                wm.UriSource = new Uri(watermarkPath);
+                wm.UriSource = new Uri(Path.GetFullPath(watermarkPath));
                 wm.DecodePixelWidth = w;
                 wm.EndInit();
                 image.Source = wm;
