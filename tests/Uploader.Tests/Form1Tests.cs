@@ -142,7 +142,7 @@ namespace Uploader.Tests
         [Fact]
         public void ChecksShowTheirMessages()
         {
-            string dir = Services.TempDir(), video = Path.Combine(dir, "clip.mp4");
+            string dir = Services.TempDir(), video = Path.Combine(dir, "unconverted.mp4");
             File.WriteAllText(video, "not converted");
 
             Assert.Equal(new[] { "File not found!" }, FormDriver.Run(form =>
@@ -158,9 +158,13 @@ namespace Uploader.Tests
                 Click(form, "BtnConvert");
             }, seen => seen.Count > 0));
 
+            // Each run that reaches the FTP server has its own name, as one with a name taken within
+            // the same second would find its FTP folder there.
+            string broken = Path.Combine(dir, "broken.mp4");
+            File.Copy(video, broken);
             Assert.Contains("Invalid data found", Assert.Single(FormDriver.Run(form =>
             {
-                FormDriver.Get<Label>(form, "LblAddress").Text = video;
+                FormDriver.Get<Label>(form, "LblAddress").Text = broken;
                 Click(form, "BtnConvert");
             }, seen => seen.Count > 0)));
 
