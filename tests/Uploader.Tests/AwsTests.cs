@@ -109,7 +109,7 @@ namespace Uploader.Tests
                 var timer = new UploadTimer();
                 timer.setTimer(user, "album", "daily.txt", DateTime.Today, data);
                 timer.startTimer();
-                for (int i = 0; i < 90 && !File.Exists("LastUploaded.txt") || File.ReadAllText("LastUploaded.txt") == ""; i++)
+                for (int i = 0; i < 90 && (!File.Exists("LastUploaded.txt") || File.ReadAllText("LastUploaded.txt") == ""); i++)
                     Thread.Sleep(1000);
                 timer.stopTimer();
                 Assert.Equal("Uploaded filedaily.txt", File.ReadAllText("LastUploaded.txt"));
