@@ -237,9 +237,9 @@ namespace Uploader
                 // An error status arrives as an exception that still holds the reply.
                 webResponse = ex.Response as HttpWebResponse;
             }
-            // Any status other than 200 replaces the reply body with the status description plus a
+            // Any status other than OK replaces the reply body with the status description plus a
             // hint.
-            if (200 != (int)webResponse.StatusCode)
+            if (HttpStatusCode.OK != webResponse.StatusCode)
             {
                 finalResponse = webResponse.StatusDescription + "\r\nProbably the length of the upload request exceeded maximum length allowed for destination site";
             }
@@ -296,7 +296,7 @@ namespace Uploader
                 byte[] buffer = new byte[1024 << 2];
                 _stream = file.OpenRead();
                 int read = 0;
-                while (0 < (read = _stream.Read(buffer, 0, 1024 << 2)))
+                while (0 < (read = _stream.Read(buffer, 0, buffer.Length)))
                 {
                     streamOut.Write(buffer, 0, read);
                 }
