@@ -94,7 +94,6 @@ namespace postTest
             DateTime uTime = DateTime.Today.Add(runTime);
 
             DateTime lastMod = File.GetLastWriteTime("LastUploaded.txt");
-            DateTime lastCreate = File.GetCreationTime("LastUploaded.txt");
 
             // If it is later than the time to run again
             if(DateTime.Now > uTime)
@@ -107,8 +106,6 @@ namespace postTest
                 {
                     firstUp = false;
                     //call dynamo and s3
-                    string filePath = file;
-                    
                     string[] data = { albumID, userID, userID + "/" + albumID + "/" + file, file };
                     string error = awsSender.SendAWS(upFile, file, userID, albumID);
                     if (error == "") error = awsSender.SendTableData("CSV", data);
@@ -167,7 +164,7 @@ namespace postTest
                     photoRequest.CannedACL = S3CannedACL.PublicRead;
                     photoRequest.Key = "GalleryData/" + user + "/" + gallery + "/" + name;
                     photoRequest.InputStream = reader.BaseStream;
-                    PutObjectResponse photoResponse = client.PutObject(photoRequest);
+                    client.PutObject(photoRequest);
                 }
                 catch (AmazonS3Exception amazonS3Exception)
                 {
@@ -192,7 +189,7 @@ namespace postTest
                     photoRequest.CannedACL = S3CannedACL.PublicRead;
                     photoRequest.Key = "GalleryData/" + user + "/" + gallery + "/" + add + name;
                     photoRequest.InputStream = reader.BaseStream;
-                    PutObjectResponse photoResponse = client.PutObject(photoRequest);
+                    client.PutObject(photoRequest);
                 }
                 catch (AmazonS3Exception amazonS3Exception)
                 {
@@ -217,7 +214,7 @@ namespace postTest
                     photoRequest.CannedACL = S3CannedACL.PublicRead;
                     photoRequest.Key = root + "/" + user + "/" + gallery + "/" + add + name;
                     photoRequest.InputStream = reader.BaseStream;
-                    PutObjectResponse photoResponse = client.PutObject(photoRequest);
+                    client.PutObject(photoRequest);
                 }
                 catch (AmazonS3Exception amazonS3Exception)
                 {
@@ -288,7 +285,7 @@ namespace postTest
             Random random = new Random();
             for (int i = 0; i < textLength; ++i)
             {
-                s += ((char)random.Next((int)LowByte, (int)HighByte)).ToString();
+                s += ((char)random.Next(LowByte, HighByte)).ToString();
             }
             return s;
         }
@@ -300,14 +297,12 @@ namespace postTest
             return unixTimeStampInString;
         }
 
-        public string getKeys(string url, byte[] bt, string type)
+        public string getKeys(string url, byte[] message, string type)
         {
             try
             {
                 //making the webrequest
                 var webRequest = (HttpWebRequest)WebRequest.Create(url);
-                var encoding = new UTF8Encoding();
-                var message = bt;
 
                 webRequest.Method = "POST";
                 webRequest.ContentType = type;
