@@ -116,8 +116,7 @@ namespace Uploader
                 string ftpServer = selectedRow["server"].ToString();
                 string ftpUsername = selectedRow["username"].ToString();
                 string ftpPassword = selectedRow["password"].ToString();
-                string ftpFolderName = folderName;
-                string ftpDirectoryUrl = ftpServer + "/" + ftpFolderName;
+                string ftpDirectoryUrl = ftpServer + "/" + folderName;
 
                 try
                 {
