@@ -121,9 +121,8 @@ namespace PhotoLib {
                 grid.Children.Add(image);
             }
             if (overlay != null) {
-                var o = new Viewbox();
-                o.Child = overlay;
-                var vb = o;
+                var vb = new Viewbox();
+                vb.Child = overlay;
                 grid.Children.Add(vb);
             }
             if (!string.IsNullOrWhiteSpace(watermarkText)) {
@@ -141,10 +140,9 @@ namespace PhotoLib {
                         ShadowDepth = .5
                     }
                 };
-                var o = new Viewbox();
-                o.Margin = new Thickness(20);
-                o.Child = textblock;
-                var vb = o;
+                var vb = new Viewbox();
+                vb.Margin = new Thickness(20);
+                vb.Child = textblock;
                 grid.Children.Add(vb);
             }
             grid.Measure(new Size(w, h));
