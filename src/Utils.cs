@@ -39,14 +39,14 @@ namespace Uploader
         /// </summary>
         public static string dataToString(byte[] data)
         {
-            string sBuilder = string.Empty;
+            string hex = string.Empty;
             
             foreach (var byteData in data)
             {
-                sBuilder += byteData.ToString("x2"); // hex format
+                hex += byteData.ToString("x2"); // hex format
             }
             
-            return sBuilder;
+            return hex;
         }
         
         /// <summary>
